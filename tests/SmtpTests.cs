@@ -29,11 +29,13 @@ namespace AxFATHMAILLib.Tests
             var subject = "progress " + Guid.NewGuid();
             var body = string.Join("\n", Enumerable.Repeat(".a line that starts with a dot", 500));
             var sent = new List<int>();
+            int total = 0;
             smtp.SendProgressEvent += (sender, e) =>
             {
                 Assert.Same(smtp, sender);
                 Assert.Equal(1, smtp.Busy);
                 sent.Add(e.currentBytes);
+                total = e.totalBytes;
                 Assert.Equal(100 * e.currentBytes / e.totalBytes, smtp.SendProgress);
             };
             smtp.LoginMethod = _SMTPLoginMethod.AuthPlain;
@@ -46,6 +48,7 @@ namespace AxFATHMAILLib.Tests
             Assert.Contains(body, arrived[0]);
             Assert.True(sent.Count > 1);
             Assert.Equal(sent.OrderBy(n => n).Distinct(), sent);
+            Assert.Equal(total, sent.Last());
             Assert.Equal(100, smtp.SendProgress);
             Assert.Equal(0, smtp.Busy);
         }
