@@ -79,6 +79,7 @@ namespace FATHMAILLib
                 Command("DATA", '3');
                 var data = Latin1.GetBytes(DotStuffed(mime));
                 SendProgress = 0;
+                var events = Sink as _ISMTPEvents;
                 for (int sent = 0; sent < data.Length;)
                 {
                     int count = Math.Min(ChunkSize, data.Length - sent);
@@ -86,7 +87,6 @@ namespace FATHMAILLib
                     sent += count;
                     SendProgress = (int)(100L * sent / data.Length);
                     int cancel = 0;
-                    var events = Sink as _ISMTPEvents;
                     if (EnableEvents != 0 && events != null)
                     {
                         events.SendProgress(sent, data.Length, ref cancel);
