@@ -233,8 +233,7 @@ namespace AxFATHMAILLib {
 			if ((this.ocx == null)) {
 				throw new AxHost.InvalidActiveXStateException("SendCommand", AxHost.ActiveXInvokeKind.MethodInvoke);
 			}
-			string returnValue = this.ocx.SendCommand(cmdString);
-			return returnValue;
+			return this.ocx.SendCommand(cmdString);
 		}
 		
 		/// <summary>
@@ -245,24 +244,21 @@ namespace AxFATHMAILLib {
 			if ((this.ocx == null)) {
 				throw new AxHost.InvalidActiveXStateException("CopyMessages", AxHost.ActiveXInvokeKind.MethodInvoke);
 			}
-			int returnValue = this.ocx.CopyMessages(destMailboxName, first, last);
-			return returnValue;
+			return this.ocx.CopyMessages(destMailboxName, first, last);
 		}
 		
 		public virtual int GetMessageFlags(int msgNo) {
 			if ((this.ocx == null)) {
 				throw new AxHost.InvalidActiveXStateException("GetMessageFlags", AxHost.ActiveXInvokeKind.MethodInvoke);
 			}
-			int returnValue = this.ocx.GetMessageFlags(msgNo);
-			return returnValue;
+			return this.ocx.GetMessageFlags(msgNo);
 		}
 		
 		public virtual int SetMessageFlags(int msgNo, int flags) {
 			if ((this.ocx == null)) {
 				throw new AxHost.InvalidActiveXStateException("SetMessageFlags", AxHost.ActiveXInvokeKind.MethodInvoke);
 			}
-			int returnValue = this.ocx.SetMessageFlags(msgNo, flags);
-			return returnValue;
+			return this.ocx.SetMessageFlags(msgNo, flags);
 		}
 		
 		/// <summary>
@@ -273,16 +269,14 @@ namespace AxFATHMAILLib {
 			if ((this.ocx == null)) {
 				throw new AxHost.InvalidActiveXStateException("AppendMessage", AxHost.ActiveXInvokeKind.MethodInvoke);
 			}
-			int returnValue = this.ocx.AppendMessage(mailboxName, msg, date, flags);
-			return returnValue;
+			return this.ocx.AppendMessage(mailboxName, msg, date, flags);
 		}
 		
 		public virtual int GetMailboxCount(bool bOnlySubscribed) {
 			if ((this.ocx == null)) {
 				throw new AxHost.InvalidActiveXStateException("GetMailboxCount", AxHost.ActiveXInvokeKind.MethodInvoke);
 			}
-			int returnValue = this.ocx.GetMailboxCount(bOnlySubscribed);
-			return returnValue;
+			return this.ocx.GetMailboxCount(bOnlySubscribed);
 		}
 		
 		/// <summary>
@@ -293,24 +287,21 @@ namespace AxFATHMAILLib {
 			if ((this.ocx == null)) {
 				throw new AxHost.InvalidActiveXStateException("GetMailboxName", AxHost.ActiveXInvokeKind.MethodInvoke);
 			}
-			string returnValue = this.ocx.GetMailboxName(mailboxIndex);
-			return returnValue;
+			return this.ocx.GetMailboxName(mailboxIndex);
 		}
 		
 		public virtual string GetMailboxDelimiter(int mailboxIndex) {
 			if ((this.ocx == null)) {
 				throw new AxHost.InvalidActiveXStateException("GetMailboxDelimiter", AxHost.ActiveXInvokeKind.MethodInvoke);
 			}
-			string returnValue = this.ocx.GetMailboxDelimiter(mailboxIndex);
-			return returnValue;
+			return this.ocx.GetMailboxDelimiter(mailboxIndex);
 		}
 		
 		public virtual int GetMailboxFlags(int mailboxIndex) {
 			if ((this.ocx == null)) {
 				throw new AxHost.InvalidActiveXStateException("GetMailboxFlags", AxHost.ActiveXInvokeKind.MethodInvoke);
 			}
-			int returnValue = this.ocx.GetMailboxFlags(mailboxIndex);
-			return returnValue;
+			return this.ocx.GetMailboxFlags(mailboxIndex);
 		}
 		
 		/// <summary>
@@ -328,16 +319,14 @@ namespace AxFATHMAILLib {
 			if ((this.ocx == null)) {
 				throw new AxHost.InvalidActiveXStateException("CloseMailbox", AxHost.ActiveXInvokeKind.MethodInvoke);
 			}
-			int returnValue = this.ocx.CloseMailbox();
-			return returnValue;
+			return this.ocx.CloseMailbox();
 		}
 		
 		public virtual string Search(string searchCriteria) {
 			if ((this.ocx == null)) {
 				throw new AxHost.InvalidActiveXStateException("Search", AxHost.ActiveXInvokeKind.MethodInvoke);
 			}
-			string returnValue = this.ocx.Search(searchCriteria);
-			return returnValue;
+			return this.ocx.Search(searchCriteria);
 		}
 		
 		public virtual void Connect() {
@@ -358,40 +347,35 @@ namespace AxFATHMAILLib {
 			if ((this.ocx == null)) {
 				throw new AxHost.InvalidActiveXStateException("LastCommandResponse", AxHost.ActiveXInvokeKind.MethodInvoke);
 			}
-			string returnValue = this.ocx.LastCommandResponse();
-			return returnValue;
+			return this.ocx.LastCommandResponse();
 		}
 		
 		public virtual int SelectMailbox(string mailboxName) {
 			if ((this.ocx == null)) {
 				throw new AxHost.InvalidActiveXStateException("SelectMailbox", AxHost.ActiveXInvokeKind.MethodInvoke);
 			}
-			int returnValue = this.ocx.SelectMailbox(mailboxName);
-			return returnValue;
+			return this.ocx.SelectMailbox(mailboxName);
 		}
 		
 		public virtual int GetMessageCount() {
 			if ((this.ocx == null)) {
 				throw new AxHost.InvalidActiveXStateException("GetMessageCount", AxHost.ActiveXInvokeKind.MethodInvoke);
 			}
-			int returnValue = this.ocx.GetMessageCount();
-			return returnValue;
+			return this.ocx.GetMessageCount();
 		}
 		
 		public virtual int GetMessageSize(int msgNo) {
 			if ((this.ocx == null)) {
 				throw new AxHost.InvalidActiveXStateException("GetMessageSize", AxHost.ActiveXInvokeKind.MethodInvoke);
 			}
-			int returnValue = this.ocx.GetMessageSize(msgNo);
-			return returnValue;
+			return this.ocx.GetMessageSize(msgNo);
 		}
 		
 		public virtual int Delete(int msgNo) {
 			if ((this.ocx == null)) {
 				throw new AxHost.InvalidActiveXStateException("Delete", AxHost.ActiveXInvokeKind.MethodInvoke);
 			}
-			int returnValue = this.ocx.Delete(msgNo);
-			return returnValue;
+			return this.ocx.Delete(msgNo);
 		}
 		
 		/// <summary>
@@ -401,96 +385,84 @@ namespace AxFATHMAILLib {
 			if ((this.ocx == null)) {
 				throw new AxHost.InvalidActiveXStateException("RetrieveHeader", AxHost.ActiveXInvokeKind.MethodInvoke);
 			}
-			FATHMAILLib.Message returnValue = this.ocx.RetrieveHeader(msgNo);
-			return returnValue;
+			return this.ocx.RetrieveHeader(msgNo);
 		}
 		
 		public virtual FATHMAILLib.Message Retrieve(int msgNo) {
 			if ((this.ocx == null)) {
 				throw new AxHost.InvalidActiveXStateException("Retrieve", AxHost.ActiveXInvokeKind.MethodInvoke);
 			}
-			FATHMAILLib.Message returnValue = this.ocx.Retrieve(msgNo);
-			return returnValue;
+			return this.ocx.Retrieve(msgNo);
 		}
 		
 		public virtual string RetrievePart(int msgNo, string part) {
 			if ((this.ocx == null)) {
 				throw new AxHost.InvalidActiveXStateException("RetrievePart", AxHost.ActiveXInvokeKind.MethodInvoke);
 			}
-			string returnValue = this.ocx.RetrievePart(msgNo, part);
-			return returnValue;
+			return this.ocx.RetrievePart(msgNo, part);
 		}
 		
 		public virtual string GetMessageID(int msgNo) {
 			if ((this.ocx == null)) {
 				throw new AxHost.InvalidActiveXStateException("GetMessageID", AxHost.ActiveXInvokeKind.MethodInvoke);
 			}
-			string returnValue = this.ocx.GetMessageID(msgNo);
-			return returnValue;
+			return this.ocx.GetMessageID(msgNo);
 		}
 		
 		public virtual int Ping() {
 			if ((this.ocx == null)) {
 				throw new AxHost.InvalidActiveXStateException("Ping", AxHost.ActiveXInvokeKind.MethodInvoke);
 			}
-			int returnValue = this.ocx.Ping();
-			return returnValue;
+			return this.ocx.Ping();
 		}
 		
 		public virtual int GetRecentCount() {
 			if ((this.ocx == null)) {
 				throw new AxHost.InvalidActiveXStateException("GetRecentCount", AxHost.ActiveXInvokeKind.MethodInvoke);
 			}
-			int returnValue = this.ocx.GetRecentCount();
-			return returnValue;
+			return this.ocx.GetRecentCount();
 		}
 		
 		public virtual int ExamineMailbox(string mailboxName) {
 			if ((this.ocx == null)) {
 				throw new AxHost.InvalidActiveXStateException("ExamineMailbox", AxHost.ActiveXInvokeKind.MethodInvoke);
 			}
-			int returnValue = this.ocx.ExamineMailbox(mailboxName);
-			return returnValue;
+			return this.ocx.ExamineMailbox(mailboxName);
 		}
 		
 		public virtual int CreateMailbox(string mailboxName) {
 			if ((this.ocx == null)) {
 				throw new AxHost.InvalidActiveXStateException("CreateMailbox", AxHost.ActiveXInvokeKind.MethodInvoke);
 			}
-			int returnValue = this.ocx.CreateMailbox(mailboxName);
-			return returnValue;
+			return this.ocx.CreateMailbox(mailboxName);
 		}
 		
 		public virtual int DeleteMailbox(string mailboxName) {
 			if ((this.ocx == null)) {
 				throw new AxHost.InvalidActiveXStateException("DeleteMailbox", AxHost.ActiveXInvokeKind.MethodInvoke);
 			}
-			int returnValue = this.ocx.DeleteMailbox(mailboxName);
-			return returnValue;
+			return this.ocx.DeleteMailbox(mailboxName);
 		}
 		
 		public virtual int RenameMailbox(string oldName, string newName) {
 			if ((this.ocx == null)) {
 				throw new AxHost.InvalidActiveXStateException("RenameMailbox", AxHost.ActiveXInvokeKind.MethodInvoke);
 			}
-			int returnValue = this.ocx.RenameMailbox(oldName, newName);
-			return returnValue;
+			return this.ocx.RenameMailbox(oldName, newName);
 		}
 		
 		public virtual int Subscribe(string mailboxName) {
 			if ((this.ocx == null)) {
 				throw new AxHost.InvalidActiveXStateException("Subscribe", AxHost.ActiveXInvokeKind.MethodInvoke);
 			}
-			int returnValue = this.ocx.Subscribe(mailboxName);
-			return returnValue;
+			return this.ocx.Subscribe(mailboxName);
 		}
 		
 		public virtual int Unsubscribe(string mailboxName) {
 			if ((this.ocx == null)) {
 				throw new AxHost.InvalidActiveXStateException("Unsubscribe", AxHost.ActiveXInvokeKind.MethodInvoke);
 			}
-			int returnValue = this.ocx.Unsubscribe(mailboxName);
-			return returnValue;
+			return this.ocx.Unsubscribe(mailboxName);
 		}
 
 		/// <summary>

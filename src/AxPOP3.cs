@@ -295,9 +295,7 @@ namespace AxFATHMAILLib
             {
                 throw new AxHost.InvalidActiveXStateException("LastCommandResponse", AxHost.ActiveXInvokeKind.MethodInvoke);
             }
-            System.String RetVal;
-            RetVal = ocx.LastCommandResponse();
-            return RetVal;
+            return ocx.LastCommandResponse();
         }
 
         /// <summary>
@@ -325,9 +323,7 @@ namespace AxFATHMAILLib
             {
                 throw new AxHost.InvalidActiveXStateException("Retrieve", AxHost.ActiveXInvokeKind.MethodInvoke);
             }
-            FATHMAILLib.Message RetVal;
-            RetVal = ocx.Retrieve(msgNo);
-            return RetVal;
+            return ocx.Retrieve(msgNo);
         }
 
         public virtual FATHMAILLib.Message RetrieveHeader(
@@ -337,9 +333,7 @@ namespace AxFATHMAILLib
             {
                 throw new AxHost.InvalidActiveXStateException("RetrieveHeader", AxHost.ActiveXInvokeKind.MethodInvoke);
             }
-            FATHMAILLib.Message RetVal;
-            RetVal = ocx.RetrieveHeader(msgNo);
-            return RetVal;
+            return ocx.RetrieveHeader(msgNo);
         }
 
         /// <summary>
@@ -352,9 +346,7 @@ namespace AxFATHMAILLib
             {
                 throw new AxHost.InvalidActiveXStateException("GetMessageCount", AxHost.ActiveXInvokeKind.MethodInvoke);
             }
-            int RetVal;
-            RetVal = ocx.GetMessageCount();
-            return RetVal;
+            return ocx.GetMessageCount();
         }
 
         public virtual int GetMessageSize(
@@ -364,9 +356,7 @@ namespace AxFATHMAILLib
             {
                 throw new AxHost.InvalidActiveXStateException("GetMessageSize", AxHost.ActiveXInvokeKind.MethodInvoke);
             }
-            int RetVal;
-            RetVal = ocx.GetMessageSize(msgNo);
-            return RetVal;
+            return ocx.GetMessageSize(msgNo);
         }
 
         public virtual string GetMessageID(
@@ -376,9 +366,7 @@ namespace AxFATHMAILLib
             {
                 throw new AxHost.InvalidActiveXStateException("GetMessageID", AxHost.ActiveXInvokeKind.MethodInvoke);
             }
-            System.String RetVal;
-            RetVal = ocx.GetMessageID(msgNo);
-            return RetVal;
+            return ocx.GetMessageID(msgNo);
         }
 
         /// <summary>
@@ -405,9 +393,7 @@ namespace AxFATHMAILLib
             {
                 throw new AxHost.InvalidActiveXStateException("RetrieveTop", AxHost.ActiveXInvokeKind.MethodInvoke);
             }
-            FATHMAILLib.Message RetVal;
-            RetVal = ocx.RetrieveTop(msgNo, lines);
-            return RetVal;
+            return ocx.RetrieveTop(msgNo, lines);
         }
 
 

@@ -300,9 +300,7 @@ namespace AxFATHMAILLib
             {
                 throw new AxHost.InvalidActiveXStateException("GetMX", AxHost.ActiveXInvokeKind.MethodInvoke);
             }
-            System.String RetVal;
-            RetVal = ocx.GetMX(domain);
-            return RetVal;
+            return ocx.GetMX(domain);
         }
 
         public virtual string GetMXIP(
@@ -312,9 +310,7 @@ namespace AxFATHMAILLib
             {
                 throw new AxHost.InvalidActiveXStateException("GetMXIP", AxHost.ActiveXInvokeKind.MethodInvoke);
             }
-            System.String RetVal;
-            RetVal = ocx.GetMXIP(domain);
-            return RetVal;
+            return ocx.GetMXIP(domain);
         }
 
         public virtual string GetIPByName(
@@ -324,9 +320,7 @@ namespace AxFATHMAILLib
             {
                 throw new AxHost.InvalidActiveXStateException("GetIPByName", AxHost.ActiveXInvokeKind.MethodInvoke);
             }
-            System.String RetVal;
-            RetVal = ocx.GetIPByName(hostName);
-            return RetVal;
+            return ocx.GetIPByName(hostName);
         }
 
         public virtual void Abort()
@@ -367,9 +361,7 @@ namespace AxFATHMAILLib
             {
                 throw new AxHost.InvalidActiveXStateException("Validate", AxHost.ActiveXInvokeKind.MethodInvoke);
             }
-            int RetVal;
-            RetVal = ocx.Validate(address);
-            return RetVal;
+            return ocx.Validate(address);
         }
 
 
