@@ -500,7 +500,7 @@ namespace AxFATHMAILLib {
 		/// </summary>
 		protected override void AttachInterfaces() {
 			try {
-				this.ocx =  ((FATHMAILLib.IIMAP4)(this.GetOcx()));
+				this.ocx = (FATHMAILLib.IIMAP4)this.GetOcx();
 			}
 			catch (System.Exception) {
 			}

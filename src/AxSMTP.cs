@@ -284,13 +284,13 @@ namespace AxFATHMAILLib
         /// and can ask to stop it through the cancel field.
         /// </summary>
         public virtual void Send(
-            FATHMAILLib.Message @msg)
+            FATHMAILLib.Message msg)
         {
             if (ocx == null)
             {
                 throw new AxHost.InvalidActiveXStateException("Send", AxHost.ActiveXInvokeKind.MethodInvoke);
             }
-            ocx.Send(@msg);
+            ocx.Send(msg);
         }
 
         public virtual string GetMX(
