@@ -268,15 +268,15 @@ namespace AxFATHMAILLib
         }
 
         // Event Management
-        private _ISMTPEvents_SendProgressEventHandler _ISMTPEvents_SendProgressEvent;
+        private _ISMTPEvents_SendProgressEventHandler sendProgressEvent;
         /// <summary>
         /// Explicit add and remove keep a private delegate chain so RaiseOnSendProgressEvent can
         /// invoke every subscriber in one call.
         /// </summary>
         public event _ISMTPEvents_SendProgressEventHandler SendProgressEvent
         {
-            add { _ISMTPEvents_SendProgressEvent = (_ISMTPEvents_SendProgressEventHandler)System.Delegate.Combine(_ISMTPEvents_SendProgressEvent, value); }
-            remove { _ISMTPEvents_SendProgressEvent = (_ISMTPEvents_SendProgressEventHandler)System.Delegate.Remove(_ISMTPEvents_SendProgressEvent, value); }
+            add { sendProgressEvent = (_ISMTPEvents_SendProgressEventHandler)System.Delegate.Combine(sendProgressEvent, value); }
+            remove { sendProgressEvent = (_ISMTPEvents_SendProgressEventHandler)System.Delegate.Remove(sendProgressEvent, value); }
         }
 
         /// <summary>
@@ -415,9 +415,9 @@ namespace AxFATHMAILLib
         internal void RaiseOnSendProgressEvent(object sender, _ISMTPEvents_SendProgressEvent e)
         {
             // Checked because an event with no subscribers has a null delegate.
-            if (_ISMTPEvents_SendProgressEvent != null)
+            if (sendProgressEvent != null)
             {
-                _ISMTPEvents_SendProgressEvent(sender, e);
+                sendProgressEvent(sender, e);
             }
         }
 
